@@ -26,9 +26,7 @@ namespace 软件助手
 
             try
             {
-                // Input shorter than four characters, or null, throws here and is caught below,
-                // returning the generic program error instead of a parameter message.
-                if (strparams.Substring(0, 4).ToLower() != "pwd=")
+                if (strparams == null || strparams.Length < 4 || strparams.Substring(0, 4).ToLower() != "pwd=")
                 {
                     result.message = "加密锁读取参数不正确";
                     return result;

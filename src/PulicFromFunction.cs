@@ -5,9 +5,9 @@ namespace 软件助手
 {
     public class PulicFromFunction
     {
-        [DllImport("user32 ")]
+        [DllImport("user32")]
         private static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
-        [DllImport("user32 ")]
+        [DllImport("user32")]
         private static extern IntPtr SetParent(IntPtr hWndChild, IntPtr hWndNewParent);
 
         /// <summary>
@@ -18,7 +18,7 @@ namespace 软件助手
         {
             // Progman is the desktop window class. Making it the parent keeps this window in the
             // desktop layer, behind normal windows.
-            IntPtr windowHanlder = FindWindow("Progman ", null);
+            IntPtr windowHanlder = FindWindow("Progman", null);
             SetParent(handle, windowHanlder);
         }
 

@@ -88,7 +88,7 @@ namespace 软件助手
                         if (command == "hello")
                         {
                             MessageBox.Show("hello");
-                            test(context);
+                            hello(context);
                             context.Response.Close();
                         }
 
@@ -131,7 +131,7 @@ namespace 软件助手
                             }
                             else
                             {
-                                jsonData = new frmCamera().GetImage();
+                                jsonData = formCamera.GetImage();
 
                                 formCamera.Dispose();
                                 ReturnMessage(context, jsonData);
