@@ -49,7 +49,6 @@ namespace CameraControlTool
 
         private void btnPhoto_Click(object sender, EventArgs e)
         {
-            timerCamera.Stop();
             photo = picCamera.Image;
             DialogResult = DialogResult.OK;
         }
