@@ -51,10 +51,10 @@ int Syn_GetSAMStatus(int iPortID, int iIfOpen)
 
 int Syn_ReadMsg(int iPortID, int iIfOpen, IDCardData *pIDCardData)
 {
-    char *fields[] = { pIDCardData->Name, pIDCardData->Sex, pIDCardData->Nation, pIDCardData->Born,
-                       pIDCardData->Address, pIDCardData->IDCardNo, pIDCardData->GrantDept,
-                       pIDCardData->UserLifeBegin, pIDCardData->UserLifeEnd };
-    size_t sizes[] = { 32, 8, 32, 18, 128, 38, 64, 18, 18 };
+#define FIELD(name) { pIDCardData->name, sizeof(pIDCardData->name) }
+    struct { char *text; size_t size; } fields[] = {
+        FIELD(Name), FIELD(Sex), FIELD(Nation), FIELD(Born), FIELD(Address),
+        FIELD(IDCardNo), FIELD(GrantDept), FIELD(UserLifeBegin), FIELD(UserLifeEnd) };
     char line[256];
     const char *path = getenv("IDCARD_FILE");
     FILE *card;
@@ -68,7 +68,7 @@ int Syn_ReadMsg(int iPortID, int iIfOpen, IDCardData *pIDCardData)
     memset(pIDCardData, 0, sizeof(IDCardData));
     for (i = 0; i < 9 && fgets(line, sizeof(line), card) != NULL; i++) {
         line[strcspn(line, "\r\n")] = '\0';
-        strncpy(fields[i], line, sizes[i] - 1);
+        strncpy(fields[i].text, line, fields[i].size - 1);
     }
     fclose(card);
     return 0;
