@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Net;
 using System.Threading;
 using System.Web;
@@ -39,7 +40,7 @@ namespace 软件助手
         {
             try
             {
-                if (cb == null)
+                if (cb == null || !Regex.IsMatch(cb, @"^[\w$.]+$"))
                     response.ContentType = "application/x-json;charset=UTF-8";
                 else
                 {
@@ -67,8 +68,17 @@ namespace 软件助手
             {
                 while (_listener != null)
                 {
-                    // Note: The GetContext method blocks while waiting for a request. 
-                    HttpListenerContext context = _listener.GetContext();
+                    HttpListenerContext context;
+                    try
+                    {
+                        // Note: The GetContext method blocks while waiting for a request. 
+                        context = _listener.GetContext();
+                    }
+                    catch (Exception)
+                    {
+                        // 监听器没有启动或已停止
+                        break;
+                    }
                     try
                     {
                         string command = HttpUtility.UrlDecode(context.Request.QueryString["command"], Encoding.UTF8);
@@ -126,6 +136,7 @@ namespace 软件助手
                                 jsonData.message = "取消拍照！";
                                 jsonData.data = null;
 
+                                formCamera.Dispose();
                                 ReturnMessage(context, jsonData);
                                 context.Response.Close();
                             }
@@ -138,6 +149,9 @@ namespace 软件助手
                                 context.Response.Close();
                             }
                         }
+
+                        // 没有或不认识的 command 也要关闭连接
+                        context.Response.Close();
                     }
                     catch (Exception)
                     {

@@ -70,6 +70,7 @@ namespace 软件助手.Tests
         {
             Assert.Equal("only test", Get("command=test"));
             Assert.Equal("cb(only test);", Get("command=test&callback=cb"));
+            Assert.Equal("only test", Get("command=test&callback=my%20callback"));
         }
 
         [Fact]
