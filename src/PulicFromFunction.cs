@@ -18,8 +18,8 @@ namespace 软件助手
         {
             // Progman is the desktop window class. Making it the parent keeps this window in the
             // desktop layer, behind normal windows.
-            IntPtr windowHanlder = FindWindow("Progman", null);
-            SetParent(handle, windowHanlder);
+            IntPtr desktopWindow = FindWindow("Progman", null);
+            SetParent(handle, desktopWindow);
         }
 
     }
