@@ -71,7 +71,7 @@ namespace 软件助手
 
                 SoftKeyPWD softlock = new SoftKeyPWD();
                 byte[] Buffer = new byte[1];
-                string Buffer2 = "";
+                string text = "";
                 Int16 offset = 0;
                 string pwd2 = "";
 
@@ -90,7 +90,7 @@ namespace 软件助手
                 }
 
                 // The text starts right after the length byte, at offset 1.
-                iret = softlock.YReadString(ref Buffer2, offset + 1, iLen, softkey, softseed, pwd2);
+                iret = softlock.YReadString(ref text, offset + 1, iLen, softkey, softseed, pwd2);
                 if (iret != 0)
                 {
                     result.message = "读取加密锁信息失败，错误代码：" + iret + ";读取字符串错误";
@@ -99,7 +99,7 @@ namespace 软件助手
 
                 result.success = true;
                 result.message = "成功！";
-                result.data = Buffer2.ToString();
+                result.data = text;
 
                 return result;
             }
