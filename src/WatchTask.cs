@@ -83,10 +83,10 @@ namespace 软件助手
                     {
                         string command = HttpUtility.UrlDecode(context.Request.QueryString["command"], Encoding.UTF8);
 
-                        string param1 = HttpUtility.UrlDecode(context.Request.QueryString["params"], Encoding.UTF8);
-                        if (!string.IsNullOrWhiteSpace(param1))
+                        string strparams = HttpUtility.UrlDecode(context.Request.QueryString["params"], Encoding.UTF8);
+                        if (!string.IsNullOrWhiteSpace(strparams))
                         {
-                            param1 = param1.Replace(" ", "");
+                            strparams = strparams.Replace(" ", "");
                         }
 
                         if (command == "test")
@@ -116,7 +116,7 @@ namespace 软件助手
                         if (command == "readkey")
                         {
                             KeyService keyService = new KeyService();
-                            ResponseData jsonData = keyService.ReadKey(param1);
+                            ResponseData jsonData = keyService.ReadKey(strparams);
                             ReturnMessage(context, jsonData);
                             context.Response.Close();
                         }
