@@ -163,11 +163,6 @@ namespace 软件助手
 
         public void test(HttpListenerContext ctx)
         {
-            var json = "{" +
-                       "\"success\": false," +
-                       "\"message\": \"测试test！\"," +
-                       "\"data\": \"" + DateTime.Now.ToString() + "" + "\"" +
-                       "}";
             ctx.Response.StatusCode = 200;
             ctx.Response.Headers.Set("Access-Control-Allow-Headers", @"client_id, Authorization, Access-Control-Allow-Headers, Origin, Accept, X-Requested-With, Content-Type, Access-Control-Request-Method, Access-Control-Request-Headers");
             SendBackMsg(ctx.Request.QueryString["callback"], "only test", ctx.Response);
