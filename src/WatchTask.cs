@@ -174,7 +174,7 @@ namespace 软件助手
             var json = "{" +
                        "\"success\": false," +
                        "\"message\": \"测试hello！\"," +
-                       "\"data\": \"" + DateTime.Now.ToString() + "" + "\"" +
+                       "\"data\": \"" + DateTime.Now.ToString() + "\"" +
                        "}";
             SendBackMsg(ctx.Request.QueryString["callback"], json, ctx.Response);
         }
